@@ -22,7 +22,7 @@ class AngleSharpCssSpeedFault
     {
         // The page is fetched only when no file of that name exists yet; later runs reuse the
         // saved copy.
-        string html = Download("https://www.worldometers.info/coronavirus/", "coronavirus.html");
+        string html = Download(args.Length > 0 ? args[0] : "https://www.worldometers.info/coronavirus/", "coronavirus.html");
         using (new TimeOperation("InnerText"))
         {
             // The key column is 0, so each row is stored under the text of its first cell.
@@ -128,7 +128,7 @@ class AngleSharpCssSpeedFault
     /// <summary>
     /// With forceDownload false, an existing file is returned as is, however old it is.
     /// </summary>
-    static string Download(string url, string filename, bool forceDownload = false)
+    internal static string Download(string url, string filename, bool forceDownload = false)
     {
         if (File.Exists(filename) && !forceDownload)
         {
