@@ -56,8 +56,14 @@ namespace ProofsAndAlgorithms.Tests
                 while (listener.IsListening)
                 {
                     HttpListenerContext context;
-                    try { context = listener.GetContext(); }
-                    catch (Exception) { return; }
+                    try
+                    {
+                        context = listener.GetContext();
+                    }
+                    catch (Exception)
+                    {
+                        return;
+                    }
                     onRequest();
                     byte[] bytes = Encoding.UTF8.GetBytes(body);
                     context.Response.StatusCode = status;
