@@ -104,7 +104,7 @@ class AngleSharpCssSpeedFault
                 string key = "";
 
                 // Starts at -1 so the first td gets index 0. Column headers are looked up by that
-                // same position.
+                // same position; cells past the last header have no column and are left out.
                 int index = -1;
                 foreach (var item in tr.QuerySelectorAll("td"))
                 {
@@ -113,7 +113,7 @@ class AngleSharpCssSpeedFault
                     {
                         key = InnerText(item);
                     }
-                    else
+                    else if (index < headers.Count)
                         dict[headers[index]] = InnerText(item);
                 }
                 // Rows with the same key overwrite earlier ones; a row without a key cell is
@@ -138,8 +138,8 @@ class AngleSharpCssSpeedFault
         else
         {
             Console.WriteLine("Downloading " + url);
-            var client = new HttpClient();
-            var response = client.GetAsync(url).Result;
+            using var client = new HttpClient();
+            using var response = client.GetAsync(url).Result;
             CheckResponseOkAsync(response);
             var content = response.Content;
             var sreader = content.ReadAsStringAsync().Result;

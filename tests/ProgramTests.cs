@@ -32,6 +32,17 @@ namespace ProofsAndAlgorithms.Tests
         }
 
         [Fact]
+        public void ExtractTableLeavesOutCellsPastTheLastHeader()
+        {
+            string html = "<table id=\"t\"><tr><th>Country</th><th>Cases</th></tr><tr><td>Chile</td><td>7</td><td>extra</td></tr></table>";
+
+            var table = AngleSharpCssSpeedFault.ExtractTable(html, "#t", 0);
+
+            Assert.Equal("7", table["Chile"]["Cases"]);
+            Assert.Single(table["Chile"]);
+        }
+
+        [Fact]
         public void ExtractTableThrowsWhenNoTableMatches()
         {
             Assert.Throws<InvalidOperationException>(() => AngleSharpCssSpeedFault.ExtractTable(StubPage(), "#no_such_table", 0));

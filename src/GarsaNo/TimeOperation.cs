@@ -25,6 +25,7 @@ namespace GarsaNo
         /// </summary>
         private int Indent;
         private TimeSpan Elapsed;
+        private bool Disposed;
 
         public bool Show = true;
 
@@ -116,8 +117,9 @@ namespace GarsaNo
 
         public void Dispose()
         {
-            // Elapsed is fixed at dispose time. ToString recomputes it whenever it is called.
+            // Elapsed is fixed at dispose time. ToString recomputes it only until then.
             Elapsed = DateTime.Now - Start;
+            Disposed = true;
             NumTimeOperations--;
             if (TheState != null)
             {
@@ -138,7 +140,7 @@ namespace GarsaNo
         public override string ToString()
         {
             // Calling ToString before Dispose reports the time so far.
-            Elapsed = DateTime.Now - Start;
+            if (!Disposed) Elapsed = DateTime.Now - Start;
             string stateString = "";
             if (TheState != null)
             {
