@@ -71,14 +71,14 @@ namespace GarsaNo
         /// Used to time code blocks
         /// </summary>
         /// <param name="name">Name added to log</param>
-        /// <param name="licoDoesNothingButWasteMyTimeInTheWeekend_showTimes">true if start and end times should be reported</param>
-        public TimeOperation(string name = "", bool licoDoesNothingButWasteMyTimeInTheWeekend_showTimes=true, State state=null)
+        /// <param name="showTimes">true if start and end times should be reported</param>
+        public TimeOperation(string name = "", bool showTimes=true, State state=null)
         {
             Name = name;
             // Operations still open set this one's indent: a second nested timer gets one space.
             Indent = NumTimeOperations;
             Start = DateTime.Now;
-            ShowTimes = licoDoesNothingButWasteMyTimeInTheWeekend_showTimes;
+            ShowTimes = showTimes;
 
             // ShowStartTimes is a static false, so nothing is printed at start unless that field
             // changes.
