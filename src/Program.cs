@@ -75,11 +75,9 @@ class AngleSharpCssSpeedFault
 
         var context = BrowsingContext.New(config);
 
-        var source = html;
-
         // Parses the given string as a virtual response; .Result blocks until the document is
         // ready.
-        var document = context.OpenAsync((VirtualResponse req) => req.Content(source)).Result;
+        var document = context.OpenAsync((VirtualResponse req) => req.Content(html)).Result;
 
         // Single throws unless the selector matches exactly one element.
         var table = document.QuerySelectorAll(tableSelector).Single();
@@ -94,8 +92,7 @@ class AngleSharpCssSpeedFault
             {
                 foreach (var th in tr.QuerySelectorAll("th"))
                 {
-                    var ths = InnerText(th);
-                    headers.Add(ths);
+                    headers.Add(InnerText(th));
                 }
             }
             else
@@ -121,8 +118,7 @@ class AngleSharpCssSpeedFault
                 tableDict[key] = dict;
             }
         }
-        var res = tableDict;
-        return res;
+        return tableDict;
     }
 
     /// <summary>
@@ -132,8 +128,7 @@ class AngleSharpCssSpeedFault
     {
         if (File.Exists(filename) && !forceDownload)
         {
-            string s = File.ReadAllText(filename);
-            return s;
+            return File.ReadAllText(filename);
         }
         else
         {
@@ -141,14 +136,13 @@ class AngleSharpCssSpeedFault
             using var client = new HttpClient();
             using var response = client.GetAsync(url).Result;
             CheckResponseOkAsync(response);
-            var content = response.Content;
-            var sreader = content.ReadAsStringAsync().Result;
+            var body = response.Content.ReadAsStringAsync().Result;
 
             // The body is saved before returning, so the next run reads this file instead of the
             // network.
-            File.WriteAllText(filename, sreader);
+            File.WriteAllText(filename, body);
 
-            return sreader;
+            return body;
         }
     }
 

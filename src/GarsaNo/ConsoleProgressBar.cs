@@ -504,8 +504,7 @@ namespace GarsaNo
             // it.
             if (!(s.ToString() == "") && !Suffix.StartsWith(" ")) s.Append(" ");
             s.Append(Suffix);
-            string s2 = s.ToString();
-            return s2;
+            return s.ToString();
         }
 
         private void Draw()
