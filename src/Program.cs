@@ -50,7 +50,7 @@ class AngleSharpCssSpeedFault
     /// Returns on any 2xx status; otherwise blocks to read the body and throws with the status and
     /// body text.
     /// </summary>
-    public static void CheckResponseOkAsync(HttpResponseMessage response)
+    public static void CheckResponseOk(HttpResponseMessage response)
     {
         if (response.IsSuccessStatusCode)
             return;
@@ -135,7 +135,7 @@ class AngleSharpCssSpeedFault
             Console.WriteLine("Downloading " + url);
             using var client = new HttpClient();
             using var response = client.GetAsync(url).Result;
-            CheckResponseOkAsync(response);
+            CheckResponseOk(response);
             var body = response.Content.ReadAsStringAsync().Result;
 
             // The body is saved before returning, so the next run reads this file instead of the
