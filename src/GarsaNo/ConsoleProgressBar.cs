@@ -429,7 +429,7 @@ namespace GarsaNo
                         timeToGo += doneAt.Days.PluralToString("day") + ", ";
                         // Whole days are moved into the text, because the hh:mm:ss format below
                         // shows only the part under a day.
-                        doneAt = doneAt - new TimeSpan(doneAt.Days * 10000000L * 60 * 60 * 24);
+                        doneAt = doneAt - new TimeSpan(doneAt.Days * TimeSpan.TicksPerDay);
                     }
                     timeToGo += $"{doneAt:hh\\:mm\\:ss}";
                 }
@@ -438,7 +438,7 @@ namespace GarsaNo
                     if (endTime.Days > 0)
                     {
                         total += $"{endTime.Days} days, ";
-                        endTime = endTime - new TimeSpan(endTime.Days * 10000000L * 60 * 60 * 24);
+                        endTime = endTime - new TimeSpan(endTime.Days * TimeSpan.TicksPerDay);
                     }
                     total += $"{endTime:hh\\:mm\\:ss}";
                 }
@@ -462,7 +462,7 @@ namespace GarsaNo
                     else
                     {
                         TimeSpan span = now - lastPeriodStart;
-                        double seconds = span.Ticks / 1e7;
+                        double seconds = span.TotalSeconds;
                         ratep = progress / Divisor / seconds;
                         rate = $"{ratep:N1}{(Unit == "" ? "" : " ")}{Unit}/sec";
                     }
