@@ -419,8 +419,8 @@ namespace GarsaNo
                 TimeSpan elapsed = now - start;
                 // Projected total duration is elapsed time divided by the fraction done: 30s at a
                 // quarter done gives 120s.
-                double applyRate = elapsed.Ticks / (value / (max - StartValue));
-                var endTime = new TimeSpan((long)applyRate);
+                double totalTicks = elapsed.Ticks / (value / (max - StartValue));
+                var endTime = new TimeSpan((long)totalTicks);
                 if (ShowEtta)
                 {
                     TimeSpan doneAt = endTime - elapsed;
